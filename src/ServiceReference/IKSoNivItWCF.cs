@@ -21,6 +21,7 @@ namespace KSoNivItBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [OperationContract(Action = "http://kactus/IKSoNivItWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKSoNivItWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [OperationContract(Action = "http://kactus/IKSoNivItWCF/AS_GetParams", ReplyAction = "http://kactus/IKSoNivItWCF/AS_GetParamsResponse")]
