@@ -35,7 +35,8 @@ namespace KSoNivItBD.Tests
             server.OutputDataReceived += (sender, e) => { lock (Lines) Lines.Add(e.Data); };
             server.Start();
             server.BeginOutputReadLine();
-            if (!SpinWait.SpinUntil(() => Printed("Listening on"), TimeSpan.FromSeconds(60)))
+            SpinWait.SpinUntil(() => Printed("Listening on") || server.HasExited, TimeSpan.FromSeconds(60));
+            if (!Printed("Listening on"))
                 throw new TimeoutException("The stand-in server did not start: " + exe);
         }
 
