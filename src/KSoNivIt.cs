@@ -19,8 +19,8 @@ namespace KSoNivItBD
     public class KSoNivIt : IKSoNivIt, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// Channel built by Set_Appserver. It is replaced, never closed, when InicializaServer
-        /// reconnects; Dispose only handles the current one.
+        /// Channel built by Set_Appserver. Set_Appserver releases it before it builds the next one,
+        /// as when InicializaServer reconnects.
         /// </summary>
         IKSoNivItWCF com;
         /// <summary>
@@ -48,8 +48,7 @@ namespace KSoNivItBD
 		private void InicializaServer()
 		{
 			this.Set_Appserver(g_valueA, g_valueB);
-			// ProgramLogin overwrites g_data_in with the same value and returns 0 on timeout, so a
-			// timed-out relogin counts as success here.
+			// ProgramLogin overwrites g_data_in with the same value; a timed-out relogin throws.
 			if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
 				throw new COMException(g_Txterror);
 		}
@@ -57,8 +56,9 @@ namespace KSoNivItBD
         {
 			g_valueA = valueA;
 			g_valueB = valueB;
-            // Every call after this goes to the new channel. Earlier channels are left as they
-            // are.
+            // Every call after this goes to the new channel. The earlier one is released first, so
+            // its connection does not stay open.
+            this.Dispose();
             this.com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSoNivItWCF>(valueA, valueB).Channel;
         }
         //INTERFACES
@@ -322,13 +322,9 @@ namespace KSoNivItBD
                 else
                     throw new COMException(cx.Message);
             }
-            catch (TimeoutException tx) //Retorna 0 en caso de Timeout
+            catch (TimeoutException tx)
             {
-                // A timeout reports success, 0, with the boxed integer 0 as output and the timeout
-                // text as the error.
-                p_data_out = 0;
-                p_txtError = tx.Message;
-                return 0;
+                throw new COMException(tx.Message);
             }
             catch (Exception ex)
             {

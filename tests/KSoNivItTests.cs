@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 namespace KSoNivItBD.Tests
@@ -36,6 +37,7 @@ namespace KSoNivItBD.Tests
             client.Set_Appserver("localhost:" + server.Port, ServerFixture.Name);
             client.ProgramLogin(new object[] { "ana", "secreto" }, out object second, out error);
             Assert.NotEqual(((object[])first)[1], ((object[])second)[1]);
+            Assert.True(SpinWait.SpinUntil(() => server.Printed("Sesión cerrada " + ((object[])first)[1]), TimeSpan.FromSeconds(10)));
 
             client.Set_Appserver("localhost:1", ServerFixture.Name);
             Assert.Throws<COMException>(() => client.ProgramLogin(new object[] { "ana", "secreto" }, out first, out error));
@@ -52,6 +54,9 @@ namespace KSoNivItBD.Tests
             Assert.Equal(1, client.ProgramLogin(new object[] { "ana", "" }, out dataOut, out error));
             Assert.Equal("Usuario o clave vacíos", error);
             Assert.Throws<COMException>(() => client.ProgramLogin("ana", out dataOut, out error));
+
+            client.Set_Appserver("localhost:" + server.Port, "Otro");
+            Assert.Throws<COMException>(() => client.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
         }
 
         [Fact]

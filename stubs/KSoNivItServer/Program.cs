@@ -102,7 +102,9 @@ namespace KSoNivItServer
                 return 1;
             }
             user = name;
-            pDataOUT = new object[] { user, OperationContext.Current.SessionId };
+            string session = OperationContext.Current.SessionId;
+            OperationContext.Current.InstanceContext.Closed += (sender, e) => Console.WriteLine("Sesión cerrada " + session);
+            pDataOUT = new object[] { user, session };
             pStError = "";
             return 0;
         }
