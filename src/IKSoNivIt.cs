@@ -15,7 +15,7 @@ namespace KSoNivItBD
         /// <summary>
         /// Must be called first. It builds the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string serverAddress, string serviceName);
         
         //Funciones del servidor.
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

@@ -31,11 +31,11 @@ namespace KSoNivItBD
         object g_data_out;
 		string g_Txterror;
 		/// <summary>
-		/// Kept with g_valueB so InicializaServer can rebuild the channel with the same arguments
-		/// Set_Appserver last got.
+		/// Kept with g_serviceName so InicializaServer can rebuild the channel with the
+		/// same arguments Set_Appserver last got.
 		/// </summary>
-		string g_valueA;
-		string g_valueB;
+		string g_serverAddress;
+		string g_serviceName;
 
         //Fetures
         public KSoNivIt()
@@ -47,19 +47,19 @@ namespace KSoNivItBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			this.Set_Appserver(g_valueA, g_valueB);
+			this.Set_Appserver(g_serverAddress, g_serviceName);
 			// ProgramLogin overwrites g_data_in with the same value; a timed-out relogin throws.
 			if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
 				throw new COMException(g_Txterror);
 		}
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string serverAddress, string serviceName)
         {
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_serverAddress = serverAddress;
+			g_serviceName = serviceName;
             // Every call after this goes to the new channel. The earlier one is released first, so
             // its connection does not stay open.
             this.Dispose();
-            this.com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSoNivItWCF>(valueA, valueB).Channel;
+            this.com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSoNivItWCF>(serverAddress, serviceName).Channel;
         }
         //INTERFACES
         String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
