@@ -301,11 +301,10 @@ namespace KSoNivItBD
             try
             {
 				g_data_in = p_data_in;
+                object[] pDataOUT;
                 // A payload that is not object[] throws InvalidCastException, which the last catch
                 // turns into a COMException. Note that g_data_in is already updated by then.
-                object[] pDataIN = (object[])p_data_in;
-                object[] pDataOUT;
-                int tmp = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int tmp = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return tmp;
             }
@@ -380,9 +379,7 @@ namespace KSoNivItBD
         {
             try
             {
-                DateTime x = com.BuscarFechaServidor();
-
-                return x;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fx)
             {
@@ -431,12 +428,10 @@ namespace KSoNivItBD
         {
             try
             {
-                object[] pDataIN;
+                object[] pDataOUT2;
                 // The cast is inside the try, so a non-array input comes back as a COMException
                 // that names InvalidCastException.
-                pDataIN = (object[])pArrPrograma;
-                object[] pDataOUT2;
-                com.BuscarPathProgramaArreglo(pDataIN, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
             catch (FaultException fx)
@@ -461,10 +456,7 @@ namespace KSoNivItBD
         {
             try
             {
-                object[] pDataIN2;
-                pDataIN2 = (object[])pDataIN;
-                int tmp = com.GenerarRMT(pDataIN2);
-                return tmp;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fx)
             {
@@ -488,9 +480,7 @@ namespace KSoNivItBD
         {
             try
             {
-                object[] pDataIN2;
-                pDataIN2 = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN2);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fx)
             {
@@ -514,10 +504,8 @@ namespace KSoNivItBD
         {
             try
             {
-                object[] pDataIN2;
-                pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                int pintResultado = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int pintResultado = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return pintResultado;
             }
